@@ -1,0 +1,9 @@
+using System;
+
+namespace Ellemex.Framework.SmmBasics
+{
+    public interface IMetadataValueConverter
+    {
+        object Convert(object value);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellemex.Framework.SmmBasics
+{
+    public enum MetadataSource
+    {
+        General,
+        Stream,
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace Ellemex.Framework.SmmBasics
+{
+    public enum TaskSate
+    {
+        Active,
+        Inactive,
+        Started,
+        Completed
+    }
+}

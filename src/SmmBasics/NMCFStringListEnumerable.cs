@@ -1,0 +1,33 @@
+using NMCoFoundationLib;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Ellemex.Framework.SmmBasics
+{
+  [SuppressMessage("Microsoft.Naming", "CA1710:IdentifiersShouldHaveCorrectSuffix", Justification = "It's an enumerable, not a collection")]
+  public class NMCFStringListEnumerable : IEnumerable<string>
+  {
+    private INMCFConstStringList stringList;
+
+    public NMCFStringListEnumerable(INMCFConstStringList stringList)
+    {
+      this.stringList = stringList;
+    }
+
+    public IEnumerator<string> GetEnumerator()
+    {
+      INMCFStringEnumerator enumerator = this.stringList.GetEnumerator();
+      while (enumerator.MoveNext())
+        yield return enumerator.GetCurrent();
+      Marshal.ReleaseComObject((object) enumerator);
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+      return (IEnumerator) this.GetEnumerator();
+    }
+  }
+}
