@@ -67,7 +67,7 @@ namespace Ellemex.Framework.SmmBasics
 				var d = originalPath[0];
 				if ((d >= 'a' && d <= 'z') || (d >= 'A' && d <= 'Z'))
 				{
-					var result = NativeMethods.WNetGetConnection(originalPath.Substring(0, 2), sb, ref size);
+					var result = Helper.NativeMethods.WNetGetConnection(originalPath.Substring(0, 2), sb, ref size);
 					if (result == 0)
 					{
 						var remoteRoot = Path.GetFullPath(originalPath).Substring(Path.GetPathRoot(originalPath).Length);

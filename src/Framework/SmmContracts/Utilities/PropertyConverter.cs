@@ -28,6 +28,31 @@ namespace Ellemex.Framework.SmmBasics
 		#region Restore (binary stream --> IPropertyContainer)
 
 		/// <summary>
+		/// Reads all the properties from a binary reader into the given
+		/// PropertyContainer.
+		/// </summary>
+		/// <param name="propertyContainer">
+		/// will be filled with properties read from the stream
+		/// </param>
+		/// <param name="binaryReader">
+		/// <see cref="BinaryReader"/> containing serialized properties
+		/// </param>
+		/// <param name="propertyVersion">
+		/// version of serialization format of properties
+		/// </param>
+		/// <exception cref="SmmDataCorruptException">
+		/// if an error was found on deserializing data
+		/// </exception>
+		public static void ReadPropertiesFromStream(
+			IPropertyContainer propertyContainer,
+			BinaryReader binaryReader,
+			short propertyVersion)
+		{
+			ReadPropertiesFromStream(propertyContainer, binaryReader,
+				propertyVersion, null, null);
+		}
+
+		/// <summary>
 		/// Reads all the metadata from a binary reader and fills the given
 		/// PropertyContainer with the parsed data.
 		/// The function sequentially reads a metadata cookie filled with
@@ -306,6 +331,105 @@ namespace Ellemex.Framework.SmmBasics
 			}
 		}
 		#endregion Restore
+
+		#region Store (IPropertyContainer --> binary stream)
+
+		/// <summary>
+		/// Writes all properties of the given container to a binary writer
+		/// in the form that <see cref="ReadPropertiesFromStream(
+		/// IPropertyContainer, BinaryReader, short)"/> reads.
+		/// </summary>
+		/// <param name="propertyContainer">the properties to write</param>
+		/// <param name="binaryWriter">the stream to write to</param>
+		/// <exception cref="System.ArgumentException">
+		/// if a property holds a value of a type that can't be written
+		/// </exception>
+		public static void WritePropertiesToStream(
+			IPropertyContainer propertyContainer,
+			BinaryWriter binaryWriter)
+		{
+			if (propertyContainer == null)
+			{
+				throw new System.ArgumentNullException("propertyContainer");
+			}
+			if (binaryWriter == null)
+			{
+				throw new System.ArgumentNullException("binaryWriter");
+			}
+
+			List<IPropertyKey> keys = propertyContainer.PropertyList.ToList();
+			binaryWriter.Write(keys.Count);
+			foreach (IPropertyKey key in keys)
+			{
+				binaryWriter.Write((Int32)key.Key);
+				if (key.Key == PredefinedPropertyKey.UnknownProperty)
+				{
+					binaryWriter.Write(key.PropertyName);
+				}
+
+				object value = propertyContainer.GetGenericObject(key);
+				if (value is byte[])
+				{
+					byte[] bytes = (byte[])value;
+					binaryWriter.Write((byte)TypeCode.Object);
+					binaryWriter.Write((byte)TypeCodeEx.Bytes);
+					binaryWriter.Write(bytes.Length);
+					binaryWriter.Write(bytes);
+				}
+				else if (value is Dimension)
+				{
+					Dimension dimension = (Dimension)value;
+					binaryWriter.Write((byte)TypeCode.Object);
+					binaryWriter.Write((byte)TypeCodeEx.Dimension);
+					binaryWriter.Write(dimension.Width);
+					binaryWriter.Write(dimension.Height);
+				}
+				else if (value is IEnumerable<string>)
+				{
+					List<string> strings = ((IEnumerable<string>)value).ToList();
+					binaryWriter.Write((byte)TypeCode.Object);
+					binaryWriter.Write((byte)TypeCodeEx.StringList);
+					binaryWriter.Write(strings.Count);
+					foreach (string entry in strings)
+					{
+						binaryWriter.Write(entry);
+					}
+				}
+				else
+				{
+					TypeCode type = Convert.GetTypeCode(value);
+					binaryWriter.Write((byte)type);
+					switch (type)
+					{
+						case TypeCode.String:
+							binaryWriter.Write((string)value);
+							break;
+						case TypeCode.Int32:
+							binaryWriter.Write((Int32)value);
+							break;
+						case TypeCode.Boolean:
+							binaryWriter.Write((bool)value);
+							break;
+						case TypeCode.Double:
+							binaryWriter.Write((double)value);
+							break;
+						case TypeCode.Int64:
+							binaryWriter.Write((Int64)value);
+							break;
+						case TypeCode.DateTime:
+							binaryWriter.Write(((DateTime)value).ToBinary());
+							break;
+						default:
+							throw new System.ArgumentException(
+								"property '" + key + "' has a type that can't be "
+								+ "written: " + value.GetType());
+					}
+				}
+			}
+
+			binaryWriter.Write(endOfStreamPropertyMark);
+		}
+		#endregion Store
 
 		private enum TypeCodeEx
 		{
