@@ -483,7 +483,7 @@ namespace Ellemex.Framework.SmmBasics
         {
             get
             {
-                return multiMappedProperties.Keys;
+                return multiMappedProperties.Values;
             }
         }
 
@@ -494,7 +494,7 @@ namespace Ellemex.Framework.SmmBasics
         {
             get
             {
-                return multiMappedProperties.Values;
+                return multiMappedProperties.Keys;
             }
         }
 
