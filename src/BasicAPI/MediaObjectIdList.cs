@@ -154,12 +154,12 @@ namespace Ellemex.Framework.SmmBasics
       }
 
       // clean up duplicates
-      while (this.mediaObjectIds.Count(moid => moid == newMediaObjectId) > 1)
+      while (this.mediaObjectIds.Count(moid => newMediaObjectId.Equals(moid)) > 1)
       {
         int i;
         for (i = this.mediaObjectIds.Count - 1; i >= 0; i--)
         {
-          if (this.mediaObjectIds[i] == newMediaObjectId)
+          if (newMediaObjectId.Equals(this.mediaObjectIds[i]))
           {
             break;
           }

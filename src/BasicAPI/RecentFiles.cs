@@ -2,6 +2,7 @@ namespace Ellemex.Framework.SmmBasics
 {
   using System;
   using System.Collections.Generic;
+  using System.Linq;
   using Extensions;
   using SmmContracts;
 
@@ -132,7 +133,7 @@ namespace Ellemex.Framework.SmmBasics
         throw new ArgumentNullException("other");
       }
 
-      OnFilesUsed(other.FileIds);
+      OnFilesUsed(other.FileIds.Reverse());
     }
 
     public void ToPropertyContainer(IPropertyContainer container)

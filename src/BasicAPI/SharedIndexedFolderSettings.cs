@@ -8,7 +8,7 @@ namespace Ellemex.Framework.SmmBasics
   /// <summary>
   /// Contains the indexed folder settings for all users.
   /// </summary>
-  public class SharedIndexedFolderSettings : ISharedIndexedFolderSettings
+  public class SharedIndexedFolderSettings : ISharedIndexedFolderSettings, ISharedDataStoreObject, IDisposable
   {
     #region Fields
 

@@ -16,7 +16,7 @@ namespace Ellemex.Framework.SmmBasics
   /// </remarks>
   [ComVisible(true)]
   [Guid("AC8A3F9D-9D95-4126-9E89-96543B7E6737")]
-  public class SharedRecentFiles : ISharedRecentFiles
+  public class SharedRecentFiles : ISharedRecentFiles, ISharedDataStoreObject, IDisposable
   {
     #region Constructors
 
