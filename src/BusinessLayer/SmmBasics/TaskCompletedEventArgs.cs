@@ -1,0 +1,11 @@
+using System;
+
+namespace Ellemex.Framework.SmmBasics
+{
+    #region class TaskCompletedEventArgs
+
+    public class TaskCompletedEventArgs : EventArgs
+    {
+    }
+    #endregion
+}
