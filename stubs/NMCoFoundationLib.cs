@@ -1,5 +1,6 @@
 // Stand-in for the NMDS COM type library NMCoFoundationLib, which can't be had here.
-using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
 
 namespace NMCoFoundationLib
 {
@@ -31,9 +32,52 @@ namespace NMCoFoundationLib
 
     public class NMCFStringStringDictionaryClass : NMCFStringStringDictionary
     {
-        public string GetValue(string key) { throw new NotImplementedException(); }
-        public INMCFStringStringDictionaryEnumerator GetEnumerator() { throw new NotImplementedException(); }
-        public void SetValue(string key, string value) { throw new NotImplementedException(); }
+        private const int ErrorNotFound = unchecked((int)0x80070490);
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        public string GetValue(string key)
+        {
+            string value;
+            if (!this.values.TryGetValue(key, out value))
+                throw new COMException("Element not found: " + key, ErrorNotFound);
+            return value;
+        }
+
+        public INMCFStringStringDictionaryEnumerator GetEnumerator()
+        {
+            return new Enumerator(new List<KeyValuePair<string, string>>(this.values));
+        }
+
+        public void SetValue(string key, string value)
+        {
+            this.values[key] = value;
+        }
+
+        private class Enumerator : INMCFStringStringDictionaryEnumerator
+        {
+            private readonly List<KeyValuePair<string, string>> entries;
+            private int index = -1;
+
+            public Enumerator(List<KeyValuePair<string, string>> entries)
+            {
+                this.entries = entries;
+            }
+
+            public bool MoveNext()
+            {
+                return ++this.index < this.entries.Count;
+            }
+
+            public string GetKey()
+            {
+                return this.entries[this.index].Key;
+            }
+
+            public string GetValue()
+            {
+                return this.entries[this.index].Value;
+            }
+        }
     }
 
     public interface INMCFStringEnumerator

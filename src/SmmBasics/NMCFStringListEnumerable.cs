@@ -22,7 +22,8 @@ namespace Ellemex.Framework.SmmBasics
       INMCFStringEnumerator enumerator = this.stringList.GetEnumerator();
       while (enumerator.MoveNext())
         yield return enumerator.GetCurrent();
-      Marshal.ReleaseComObject((object) enumerator);
+      if (Marshal.IsComObject((object) enumerator))
+        Marshal.ReleaseComObject((object) enumerator);
     }
 
     IEnumerator IEnumerable.GetEnumerator()

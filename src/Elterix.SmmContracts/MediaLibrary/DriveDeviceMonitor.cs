@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
 
 namespace Ellemex.Framework.SmmContracts.MediaLibrary
 {
@@ -7,7 +10,16 @@ namespace Ellemex.Framework.SmmContracts.MediaLibrary
     /// </summary>
     public class DriveDeviceMonitor
     {
+        private const int CheckInterval = 3000;
         private static readonly DriveDeviceMonitor instance = new DriveDeviceMonitor();
+        private readonly Timer timer;
+        private string readyDrives;
+
+        private DriveDeviceMonitor()
+        {
+            this.readyDrives = ReadyDrives();
+            this.timer = new Timer(state => this.Update(ReadyDrives()), null, CheckInterval, CheckInterval);
+        }
 
         public static DriveDeviceMonitor Instance
         {
@@ -15,6 +27,24 @@ namespace Ellemex.Framework.SmmContracts.MediaLibrary
         }
 
         public event EventHandler<DriveDeviceEventArgs> DriveDeviceChangedEvent;
+
+        /// <summary>
+        /// Remembers the ready drives and raises <see cref="DriveDeviceChangedEvent"/> if they differ from the last ones.
+        /// </summary>
+        internal void Update(string drives)
+        {
+            if (drives == this.readyDrives)
+                return;
+            this.readyDrives = drives;
+            var handler = this.DriveDeviceChangedEvent;
+            if (handler != null)
+                handler(this, new DriveDeviceEventArgs());
+        }
+
+        private static string ReadyDrives()
+        {
+            return string.Join("|", DriveInfo.GetDrives().Where(d => d.IsReady).Select(d => d.Name));
+        }
     }
 
     /// <summary>

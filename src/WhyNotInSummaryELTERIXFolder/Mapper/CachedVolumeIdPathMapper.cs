@@ -42,7 +42,8 @@ namespace Ellemex.Framework.SmmBasics
 				strBld.Append("öö");
 			}
 
-			Marshal.ReleaseComObject(ssdEnumerator);
+			if (Marshal.IsComObject(ssdEnumerator))
+				Marshal.ReleaseComObject(ssdEnumerator);
 
 			return strBld.ToString();
 		}
