@@ -26,6 +26,15 @@ namespace Ellemex.Framework.SmmBasics.Tests
             Directory.Delete(this.dir, true);
         }
 
+        private void AssertExistsUntilTheFileIsDeleted(IMediaPath path)
+        {
+            Assert.True(path.IsExisting());
+            Assert.Equal(File.GetLastWriteTimeUtc(this.file), path.TryGetLastWriteTimeUtc());
+            File.Delete(this.file);
+            Assert.False(path.IsExisting());
+            Assert.Equal(DateTime.MinValue, path.TryGetLastWriteTimeUtc());
+        }
+
         [Fact]
         public void CreateFromUriOfAFile()
         {
@@ -36,11 +45,7 @@ namespace Ellemex.Framework.SmmBasics.Tests
             Assert.Equal("file://", path.FindPathToVolume());
             Assert.Equal(this.uri, path.FindUri());
             Assert.Equal(this.uri, path.FindUriRealFileName());
-            Assert.True(path.IsExisting());
-            Assert.Equal(File.GetLastWriteTimeUtc(this.file), path.TryGetLastWriteTimeUtc());
-            File.Delete(this.file);
-            Assert.False(path.IsExisting());
-            Assert.Equal(DateTime.MinValue, path.TryGetLastWriteTimeUtc());
+            this.AssertExistsUntilTheFileIsDeleted(path);
         }
 
         [Fact]
@@ -90,11 +95,7 @@ namespace Ellemex.Framework.SmmBasics.Tests
         public void NonlocalTesterReadsTheBasicInfoAccessor()
         {
             var path = new NonlocalMediaPathTester(VolumeDescriptor.FromDriveName("file:///"), this.file);
-            Assert.True(path.IsExisting());
-            Assert.Equal(File.GetLastWriteTimeUtc(this.file), path.TryGetLastWriteTimeUtc());
-            File.Delete(this.file);
-            Assert.False(path.IsExisting());
-            Assert.Equal(DateTime.MinValue, path.TryGetLastWriteTimeUtc());
+            this.AssertExistsUntilTheFileIsDeleted(path);
         }
 
         [Fact]
@@ -107,11 +108,7 @@ namespace Ellemex.Framework.SmmBasics.Tests
             Assert.Equal("File.txt", path.BaseName);
             Assert.True(folder.IsAncestorOf(path));
             Assert.True(folder.IsExisting());
-            Assert.True(path.IsExisting());
-            Assert.Equal(File.GetLastWriteTimeUtc(this.file), path.TryGetLastWriteTimeUtc());
-            File.Delete(this.file);
-            Assert.False(path.IsExisting());
-            Assert.Equal(DateTime.MinValue, path.TryGetLastWriteTimeUtc());
+            this.AssertExistsUntilTheFileIsDeleted(path);
         }
 
         [Fact]
