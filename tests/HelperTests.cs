@@ -133,6 +133,21 @@ namespace Ellemex.Framework.SmmBasics.Tests
         }
 
         [Fact]
+        public void NamedMultiReaderSingleWritersOnLongNamesThatDifferEarlyDoNotBlockEachOther()
+        {
+            string tail = Guid.NewGuid().ToString("N").PadRight(200, 'z');
+            using (var one = new NamedMultiReaderSingleWriter(new string('a', 99) + "1" + tail, false))
+            using (var other = new NamedMultiReaderSingleWriter(new string('a', 99) + "2" + tail, false))
+            {
+                one.EnterReader();
+                var writer = new Thread(() => { other.EnterWriter(); other.LeaveWriter(); });
+                writer.Start();
+                Assert.True(writer.Join(10000));
+                one.LeaveReader();
+            }
+        }
+
+        [Fact]
         public void WaitAllHandleWaitsForMoreThan64Handles()
         {
             var events = Enumerable.Range(0, 70).Select(i => new ManualResetEvent(false)).ToList();

@@ -42,7 +42,7 @@ namespace Ellemex.Framework.SmmBasics.Helper
 
 			if (this.name.Length > maximumMutexNameLength - maxSurplusLength)
 			{
-				this.name = this.name.Substring(maximumMutexNameLength - maxSurplusLength);
+				this.name = this.name.Substring(this.name.Length - (maximumMutexNameLength - maxSurplusLength));
 			}
 
 			this.name = this.name.Replace('\\', '-');
