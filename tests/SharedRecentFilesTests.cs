@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Ellemex.Framework.SmmContracts;
 using Xunit;
 
@@ -92,13 +93,16 @@ namespace Ellemex.Framework.SmmBasics.Tests
             using (var storing = Retrieved())
             using (var other = Retrieved())
             {
-                var changed = new List<object>();
-                storing.DataChanged += (sender, e) => changed.Add(storing);
-                other.DataChanged += (sender, e) => changed.Add(other);
+                var otherChanged = new ManualResetEventSlim();
+                bool storingChanged = false;
+                storing.DataChanged += (sender, e) => storingChanged = true;
+                other.DataChanged += (sender, e) => otherChanged.Set();
 
                 storing.OnFileUsed(Id("a"));
 
-                Assert.Equal(new object[] { other }, changed);
+                Assert.True(otherChanged.Wait(10000));
+                Thread.Sleep(200);
+                Assert.False(storingChanged);
             }
         }
     }

@@ -1,10 +1,17 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Ellemex.Framework.SmmBasics;
 
 namespace Ellemex.Framework.SmmContracts
 {
     /// <summary>
-    /// Delivers a broadcast message at once to every <see cref="SimpleIpc"/> open on the same channel in this process.
+    /// Delivers a broadcast message to every <see cref="SimpleIpc"/> open on the same channel on this machine, in any process.
+    /// Each instance receives datagrams on a loopback port that it registers in a file named by its <see cref="SenderId"/>,
+    /// in a folder per channel under <see cref="DefaultSettings.BaseDirectoryForSharedData"/>.
     /// </summary>
     public class SimpleIpc : ISimpleIpc
     {
@@ -13,57 +20,102 @@ namespace Ellemex.Framework.SmmContracts
         /// </summary>
         public static readonly Guid SharedDataStoreChannelId = new Guid("8D0C5B1E-7A2F-4E63-B9D4-6F1A3C2E5B70");
 
-        private static readonly Dictionary<Guid, List<SimpleIpc>> channels = new Dictionary<Guid, List<SimpleIpc>>();
-
         private readonly Guid channelId;
+        private readonly string channelDirectory;
+        private readonly string registrationFile;
+        private readonly UdpClient receiver;
+        private volatile bool disposed;
 
         public SimpleIpc(Guid channelId, int cookie)
         {
             this.channelId = channelId;
             this.SenderId = Guid.NewGuid();
-            lock (channels)
-            {
-                List<SimpleIpc> members;
-                if (!channels.TryGetValue(channelId, out members))
-                {
-                    members = new List<SimpleIpc>();
-                    channels.Add(channelId, members);
-                }
-                members.Add(this);
-            }
+            this.channelDirectory = Path.Combine(DefaultSettings.BaseDirectoryForSharedData, "SimpleIpc", channelId.ToString("N"));
+            this.registrationFile = Path.Combine(this.channelDirectory, this.SenderId.ToString("N"));
+            this.receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            new Thread(this.Receive) { IsBackground = true, Name = "SimpleIpc" }.Start();
+            Directory.CreateDirectory(this.channelDirectory);
+            File.WriteAllText(this.registrationFile, ((IPEndPoint)this.receiver.Client.LocalEndPoint).Port.ToString());
         }
 
         public event IpcMessageReceivedEventHandler MessageReceived;
 
         public Guid SenderId { get; private set; }
 
+        /// <summary>
+        /// Sends the message with the channel and sender ids to every port registered for the channel.
+        /// </summary>
         public void Broadcast(SimpleIpcMessage message)
         {
-            SimpleIpc[] receivers;
-            lock (channels)
-            {
-                List<SimpleIpc> members;
-                if (!channels.TryGetValue(this.channelId, out members))
-                    return;
-                receivers = members.ToArray();
-            }
+            byte[] datagram = new byte[36];
+            this.channelId.ToByteArray().CopyTo(datagram, 0);
+            this.SenderId.ToByteArray().CopyTo(datagram, 16);
+            BitConverter.GetBytes((int)message).CopyTo(datagram, 32);
 
-            var eventArguments = new SimpleIpcEventArgs(message, this.SenderId);
-            foreach (var receiver in receivers)
+            using (var sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                var handler = receiver.MessageReceived;
-                if (handler != null)
-                    handler(receiver, eventArguments);
+                foreach (string file in Directory.GetFiles(this.channelDirectory))
+                {
+                    try
+                    {
+                        int port;
+                        if (int.TryParse(File.ReadAllText(file), out port) && port > 0 && port <= IPEndPoint.MaxPort)
+                            sender.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, port));
+                    }
+                    catch (IOException)
+                    {
+                        // The registration went away while it was read.
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                    catch (SocketException)
+                    {
+                        // A registration left behind by an ended process.
+                    }
+                }
             }
         }
 
         public void Dispose()
         {
-            lock (channels)
+            if (this.disposed)
+                return;
+            this.disposed = true;
+            this.receiver.Close();
+            try
             {
-                List<SimpleIpc> members;
-                if (channels.TryGetValue(this.channelId, out members))
-                    members.Remove(this);
+                File.Delete(this.registrationFile);
+            }
+            catch (IOException)
+            {
+                // Another process reads it at this moment; a registration left behind is skipped by Broadcast.
+            }
+        }
+
+        private void Receive()
+        {
+            var remote = new IPEndPoint(IPAddress.Loopback, 0);
+            while (!this.disposed)
+            {
+                byte[] datagram;
+                try
+                {
+                    datagram = this.receiver.Receive(ref remote);
+                }
+                catch (SocketException)
+                {
+                    continue;
+                }
+                catch (ObjectDisposedException)
+                {
+                    return;
+                }
+
+                var handler = this.MessageReceived;
+                if (datagram.Length != 36 || new Guid(datagram.Take(16).ToArray()) != this.channelId || handler == null || this.disposed)
+                    continue;
+                handler(this, new SimpleIpcEventArgs((SimpleIpcMessage)BitConverter.ToInt32(datagram, 32), new Guid(datagram.Skip(16).Take(16).ToArray())));
             }
         }
 
