@@ -59,7 +59,7 @@ namespace Ellemex.Framework.SmmContracts
                     try
                     {
                         int port;
-                        if (int.TryParse(File.ReadAllText(file), out port) && port > 0 && port <= IPEndPoint.MaxPort)
+                        if (int.TryParse(File.ReadAllText(file), out port))
                             sender.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, port));
                     }
                     catch (IOException)
@@ -68,6 +68,7 @@ namespace Ellemex.Framework.SmmContracts
                     }
                     catch (UnauthorizedAccessException)
                     {
+                        // On Windows, the registration is being deleted.
                     }
                     catch (SocketException)
                     {
