@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Ellemex.Framework.SmmBasics.Extensions;
 using Ellemex.Framework.SmmBasics.Helper;
@@ -163,6 +164,14 @@ namespace Ellemex.Framework.SmmBasics.Tests
 
             Assert.True(waiter.Join(10000));
             Assert.True(done);
+
+            var added = new ManualResetEvent(false);
+            waitAll.Add(added);
+            waiter = new Thread(waitAll.WaitAll);
+            waiter.Start();
+            Assert.False(waiter.Join(200));
+            added.Set();
+            Assert.True(waiter.Join(10000));
         }
 
         [Fact]
@@ -221,6 +230,8 @@ namespace Ellemex.Framework.SmmBasics.Tests
             DateTime start = DateTime.Now.AddSeconds(-2);
 
             Assert.Same(SMMTrace.Instance, SMMTrace.Instance);
+            var exit = (EventHandler)typeof(System.Windows.Forms.Application).GetField("ApplicationExit", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Single(exit.GetInvocationList(), handler => handler.Method.DeclaringType == typeof(SMMTrace));
 
             Assert.Contains(new DirectoryInfo(logFolder).GetFiles("*.log"), f => f.CreationTime >= start || f.LastWriteTime >= start);
         }

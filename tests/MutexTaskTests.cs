@@ -67,6 +67,28 @@ namespace Ellemex.Framework.SmmBasics.Tests
         }
 
         [Fact]
+        public void MutexAbandonedByAnotherThreadIsReleasedByUnlock()
+        {
+            var name = "T" + Guid.NewGuid().ToString("N");
+            var mutexName = name + "-89843925-40E1-4659-96C0-D69BC";
+            var owner = new Mutex(false, mutexName);
+            var thread = new Thread(() => owner.WaitOne());
+            thread.Start();
+            thread.Join();
+            var task = new WorkTask(new SimpleIpc(Guid.NewGuid(), 0), name, Timeout, () => false);
+
+            Assert.True(task.TryLock());
+            task.Unlock();
+
+            bool free = false;
+            thread = new Thread(() => { using (var other = new Mutex(false, mutexName)) free = other.WaitOne(0); });
+            thread.Start();
+            thread.Join();
+            Assert.True(free);
+            GC.KeepAlive(owner);
+        }
+
+        [Fact]
         public void FinishMessageEndsTheTask()
         {
             var channel = Guid.NewGuid();

@@ -40,6 +40,8 @@ namespace Ellemex.Framework.SmmBasics.Tests
             Assert.Equal(5, c.GetDimension(C).Height);
             c.SetStringList(A, new[] { "x", "y" });
             Assert.Equal(new[] { "x", "y" }, c.GetStringList(A));
+            c.ComSetStringList(A, new object[] { "z" });
+            Assert.Equal(new[] { "z" }, c.GetStringList(A));
             Assert.Equal(typeof(Dimension), c.GetTypeInfo(C));
             c.SetObject(B, 7);
             Assert.Equal(7, c.GetInt32(B));
@@ -114,6 +116,9 @@ namespace Ellemex.Framework.SmmBasics.Tests
                 Assert.Equal(new byte[] { 1, 2, 3 }, c.GetBytes(A));
                 Assert.Empty(c.GetBytes(B));
                 Assert.Equal(PathData(C, file), c.GetBytes(C));
+                File.WriteAllBytes(file, new byte[] { 4, 5 });
+                c.SetPathData(C, PathData(C, file));
+                Assert.Equal(new byte[] { 4, 5 }, c.GetBytes(C));
             }
             finally
             {

@@ -49,6 +49,25 @@ namespace Ellemex.Framework.SmmBasics.Tests
         }
 
         [Fact]
+        public void ShorterDataLeavesNoOldBytesAndReadersShareTheFile()
+        {
+            var data = new PropertyContainer();
+            data.SetString(this.key, new string('x', 100));
+            this.store.Store(Id, data);
+            this.store.Store(Id, data);
+            long length = new FileInfo(FilePath(".sds")).Length;
+
+            data.SetString(this.key, "y");
+            this.store.Store(Id, data);
+            Assert.Equal(length - 99, new FileInfo(FilePath(".sds")).Length);
+
+            using (new FileStream(FilePath(".sds"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal("y", this.store.Retrieve(Id).GetGenericObject(this.key));
+            }
+        }
+
+        [Fact]
         public void StaleOrMissingDataVersionIsRefused()
         {
             var data = new PropertyContainer();

@@ -94,7 +94,7 @@ namespace Ellemex.Framework.SmmBasics
 
       try
       {
-        using (FileStream fileStream = new FileStream(GetFilename(sharedObjectId), FileMode.Open))
+        using (FileStream fileStream = new FileStream(GetFilename(sharedObjectId), FileMode.Open, FileAccess.Read, FileShare.Read))
         {
           BinaryReader binaryReader = new BinaryReader(fileStream);
 
@@ -185,6 +185,7 @@ namespace Ellemex.Framework.SmmBasics
           binaryWriter.Write(expectedDataVersion);
           binaryWriter.Write(PropertyConverter.Version);
           PropertyConverter.WritePropertiesToStream(data, binaryWriter);
+          fileStream.SetLength(fileStream.Position);
 
           data.SetInt32(this.dataVersionKey, expectedDataVersion);
         }

@@ -50,10 +50,12 @@ namespace Ellemex.Framework.SmmBasics
       catch (SharedDataStoreException)
       {
         var actualSettings = this.IndexedFolderSettings.Create();
-        var sharedDataStore = new SharedIndexedFolderSettings(actualSettings);
-        sharedDataStore.Retrieve();
-        actualSettings.Merge(this.IndexedFolderSettings);
-        sharedDataStore.SharedDataStoreIndexedFolderSettings.Store();
+        using (var sharedDataStore = new SharedIndexedFolderSettings(actualSettings))
+        {
+          sharedDataStore.Retrieve();
+          actualSettings.Merge(this.IndexedFolderSettings);
+          sharedDataStore.SharedDataStoreIndexedFolderSettings.Store();
+        }
       }
     }
 

@@ -55,10 +55,12 @@ namespace Ellemex.Framework.SmmBasics
       catch (SharedDataStoreException)
       {
         var actualValues = new RecentFiles();
-        var sds = new SharedRecentFiles(actualValues);
-        sds.Retrieve();
-        actualValues.Merge(RecentFiles);
-        sds.SharedDataStoreRecentFiles.Store();
+        using (var sds = new SharedRecentFiles(actualValues))
+        {
+          sds.Retrieve();
+          actualValues.Merge(RecentFiles);
+          sds.SharedDataStoreRecentFiles.Store();
+        }
       }
     }
 

@@ -547,7 +547,7 @@ public class PropertyContainer : IPropertyContainer
 
 	public void ComSetStringList(IPropertyKey propertyKey, System.Collections.IEnumerable strings)
 	{
-		SetStringList(propertyKey, strings as IEnumerable<string>);
+		SetStringList(propertyKey, strings as IEnumerable<string> ?? strings?.Cast<string>().ToList());
 	}
 
 	public System.Collections.IEnumerable ComGetStringList(IPropertyKey propertyKey)
@@ -568,6 +568,7 @@ public class PropertyContainer : IPropertyContainer
 
 		lock (containerLocker)
 		{
+			this.handledBinaryProperties.Remove(propertyKey);
 			this.internalContainer[propertyKey] = value;
 		}
 	}

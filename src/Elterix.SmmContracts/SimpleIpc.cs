@@ -34,8 +34,16 @@ namespace Ellemex.Framework.SmmContracts
             this.registrationFile = Path.Combine(this.channelDirectory, this.SenderId.ToString("N"));
             this.receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             new Thread(this.Receive) { IsBackground = true, Name = "SimpleIpc" }.Start();
-            Directory.CreateDirectory(this.channelDirectory);
-            File.WriteAllText(this.registrationFile, ((IPEndPoint)this.receiver.Client.LocalEndPoint).Port.ToString());
+            try
+            {
+                Directory.CreateDirectory(this.channelDirectory);
+                File.WriteAllText(this.registrationFile, ((IPEndPoint)this.receiver.Client.LocalEndPoint).Port.ToString());
+            }
+            catch
+            {
+                this.Dispose();
+                throw;
+            }
         }
 
         public event IpcMessageReceivedEventHandler MessageReceived;

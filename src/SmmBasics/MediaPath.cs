@@ -243,6 +243,7 @@ namespace Ellemex.Framework.SmmBasics
           try
           {
             str1 = UriAccessFactory.OpenUriAs<INMDSDirEntrySourceInfo>(url).GetUri();
+            flag = true;
           }
           catch (FileNotFoundException)
           {

@@ -69,6 +69,7 @@ namespace Ellemex.Framework.SmmBasics
       if (sender != this)
         return;
       this.Unlock();
+      this.globalMutex.Dispose();
       this.Ipc.MessageReceived -= new IpcMessageReceivedEventHandler(this.IpcMessageHandler);
     }
 
@@ -105,6 +106,7 @@ namespace Ellemex.Framework.SmmBasics
       }
       catch (AbandonedMutexException)
       {
+        this.globalMutex.ReleaseMutex();
         this.globalMutex.Dispose();
         this.globalMutex = new Mutex(false, this.globalLockId);
         flag = this.globalMutex.WaitOne(50);

@@ -20,10 +20,16 @@ namespace Ellemex.Framework.SmmBasics
     public IEnumerator<string> GetEnumerator()
     {
       INMCFStringEnumerator enumerator = this.stringList.GetEnumerator();
-      while (enumerator.MoveNext())
-        yield return enumerator.GetCurrent();
-      if (Marshal.IsComObject((object) enumerator))
-        Marshal.ReleaseComObject((object) enumerator);
+      try
+      {
+        while (enumerator.MoveNext())
+          yield return enumerator.GetCurrent();
+      }
+      finally
+      {
+        if (Marshal.IsComObject((object) enumerator))
+          Marshal.ReleaseComObject((object) enumerator);
+      }
     }
 
     IEnumerator IEnumerable.GetEnumerator()

@@ -17,9 +17,11 @@ namespace Ellemex.Framework.SmmBasics
     {
       get
       {
-        System.Windows.Forms.Application.ApplicationExit += new EventHandler(SMMTrace.Application_ApplicationExit);
         if (SMMTrace.instance == null)
+        {
+          System.Windows.Forms.Application.ApplicationExit += new EventHandler(SMMTrace.Application_ApplicationExit);
           SMMTrace.instance = new SMMTrace();
+        }
         return SMMTrace.instance;
       }
     }

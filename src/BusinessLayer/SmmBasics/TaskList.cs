@@ -131,7 +131,11 @@ namespace Ellemex.Framework.SmmBasics
 
         public void Shutdown()
         {
-            foreach (var task in Tasks)
+            List<Task> tasks;
+            lock (sync)
+                tasks = Tasks.ToList();
+
+            foreach (var task in tasks)
                 task.Dispose();
         }
     }

@@ -13,6 +13,7 @@ namespace Ellemex.Framework.SmmContracts.MediaLibrary
         private const int CheckInterval = 3000;
         private static readonly DriveDeviceMonitor instance = new DriveDeviceMonitor();
         private readonly Timer timer;
+        private readonly object updateLock = new object();
         private string readyDrives;
 
         private DriveDeviceMonitor()
@@ -33,9 +34,12 @@ namespace Ellemex.Framework.SmmContracts.MediaLibrary
         /// </summary>
         internal void Update(string drives)
         {
-            if (drives == this.readyDrives)
-                return;
-            this.readyDrives = drives;
+            lock (this.updateLock)
+            {
+                if (drives == this.readyDrives)
+                    return;
+                this.readyDrives = drives;
+            }
             var handler = this.DriveDeviceChangedEvent;
             if (handler != null)
                 handler(this, new DriveDeviceEventArgs());

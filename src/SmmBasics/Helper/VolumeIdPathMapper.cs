@@ -112,6 +112,7 @@ namespace Ellemex.Framework.SmmBasics
                     }
                     throw new VolumeIdPathMapperException("FindMatchingAvailableVolumes", ex);
                 }
+                throw;
             }
             return foundList;
         }
@@ -174,7 +175,7 @@ namespace Ellemex.Framework.SmmBasics
             try
             {
                 var volumePathInfo = GetVolumeAndPathInfo(volumeUri);
-                var psz = volumePathInfo.VolumeInfo.GetValue("NMDS.Vid.RootPath").ToUpper(CultureInfo.CurrentCulture);
+                var psz = volumePathInfo.VolumeInfo?.GetValue("NMDS.Vid.RootPath")?.ToUpper(CultureInfo.CurrentCulture);
 
                 if (!String.IsNullOrEmpty(psz))
                 {

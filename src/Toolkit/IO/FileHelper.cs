@@ -91,7 +91,8 @@ namespace Ellemex.Framework.Toolkit.IO
                 }
             }
 
-            return new Regex(pattern.Append('$').ToString(), options);
+            // an alternative left open ends with the text
+            return new Regex(pattern.Append(')', depth).Append('$').ToString(), options);
         }
     }
 }

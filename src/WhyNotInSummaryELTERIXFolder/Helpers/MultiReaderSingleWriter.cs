@@ -267,7 +267,10 @@ namespace Ellemex.Framework.SmmBasics.Helper
 		{
 			get
 			{
-				return readerThreads.Count;
+				lock (readerThreadsLocker)
+				{
+					return readerThreads.Count;
+				}
 			}
 		}
 
@@ -277,7 +280,10 @@ namespace Ellemex.Framework.SmmBasics.Helper
 		{
 			get
 			{
-				return this.readerThreads.NumberOfDifferentEntries;
+				lock (readerThreadsLocker)
+				{
+					return this.readerThreads.NumberOfDifferentEntries;
+				}
 			}
 		}
 

@@ -11,7 +11,7 @@ namespace Ellemex.Framework.SmmBasics.Helper
 		/// <summary>Wait for all registered threads.</summary>
 		public void WaitAll()
 		{
-			if (!handleArrays.Any())
+			if (handles.Any())
 			{
 				while (handles.Any())
 				{

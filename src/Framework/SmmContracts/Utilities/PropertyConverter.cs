@@ -225,7 +225,8 @@ namespace Ellemex.Framework.SmmBasics
 													throw new SmmDataCorruptException
 														("unexpected property type");
 												}
-												// skip
+												// skip, the skip below reads the extended type code again
+												binaryReader.BaseStream.Seek(-1, SeekOrigin.Current);
 												skipProperty = true;
 											}
 											break;
