@@ -54,6 +54,7 @@ namespace Ellemex.Framework.SmmBasics.Tests
             var data = new PropertyContainer();
             data.SetString(this.key, new string('x', 100));
             this.store.Store(Id, data);
+            // from the second store on, the data version is written too
             this.store.Store(Id, data);
             long length = new FileInfo(FilePath(".sds")).Length;
 
