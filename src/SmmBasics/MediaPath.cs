@@ -68,7 +68,7 @@ namespace Ellemex.Framework.SmmBasics
       }
       catch (VolumeIdPathMapperException ex)
       {
-        throw new MediaPathException("Can't create MediaPath object from path :'" + ((object) uri != null ? uri.AbsoluteUri : null) + "'", (Exception) ex);
+        throw new MediaPathException("Can't create MediaPath object from path :'" + (uri != null ? uri.AbsoluteUri : null) + "'", ex);
       }
     }
 
@@ -85,10 +85,10 @@ namespace Ellemex.Framework.SmmBasics
       {
         if (stringBuilder.Length == 0)
           return "/";
-        if ((int) stringBuilder[0] != (int) Path.AltDirectorySeparatorChar)
+        if (stringBuilder[0] != Path.AltDirectorySeparatorChar)
           stringBuilder.Insert(0, Path.AltDirectorySeparatorChar);
       }
-      else if (stringBuilder.Length > 0 && (int) stringBuilder[0] == (int) Path.AltDirectorySeparatorChar)
+      else if (stringBuilder.Length > 0 && stringBuilder[0] == Path.AltDirectorySeparatorChar)
         stringBuilder.Remove(0, 1);
       pathOnVolume = stringBuilder.ToString();
       return pathOnVolume;
@@ -101,11 +101,11 @@ namespace Ellemex.Framework.SmmBasics
       if (isAllowedLongDescriptor && path.StartsWith("\\\\?\\UNC", StringComparison.OrdinalIgnoreCase))
         path = path.Replace("\\\\?\\UNC\\", "\\\\");
       StringBuilder stringBuilder = new StringBuilder(FileHelper.NormalizePath(path));
-      if (isAllowedLongDescriptor && stringBuilder.Length > 1 && (int) stringBuilder[1] != 92)
+      if (isAllowedLongDescriptor && stringBuilder.Length > 1 && stringBuilder[1] != '\\')
         stringBuilder.Insert(0, '\\');
-      if (stringBuilder.Length == 2 && (int) stringBuilder[1] == 58)
+      if (stringBuilder.Length == 2 && stringBuilder[1] == ':')
         stringBuilder.Append("/");
-      stringBuilder.Replace("/\\"[1], "/\\"[0]);
+      stringBuilder.Replace('\\', '/');
       return stringBuilder.ToString();
     }
 
@@ -113,7 +113,7 @@ namespace Ellemex.Framework.SmmBasics
     {
       get
       {
-        return (IVolumeDescriptor) this.volumeDescriptor;
+        return this.volumeDescriptor;
       }
     }
 
@@ -121,8 +121,8 @@ namespace Ellemex.Framework.SmmBasics
     {
       get
       {
-        int length = this.PathOnVolume.LastIndexOf("/", StringComparison.Ordinal);
-        string pathOnVolume = this.PathOnVolume.Substring(0, length);
+        int separatorPos = this.PathOnVolume.LastIndexOf("/", StringComparison.Ordinal);
+        string pathOnVolume = this.PathOnVolume.Substring(0, separatorPos);
         if (string.IsNullOrEmpty(pathOnVolume))
           pathOnVolume = "/";
         return pathOnVolume;
@@ -133,8 +133,8 @@ namespace Ellemex.Framework.SmmBasics
     {
       get
       {
-        int num = this.PathOnVolume.LastIndexOf("/", StringComparison.Ordinal);
-        return this.PathOnVolume.Substring(num + 1);
+        int separatorPos = this.PathOnVolume.LastIndexOf("/", StringComparison.Ordinal);
+        return this.PathOnVolume.Substring(separatorPos + 1);
       }
     }
 
@@ -146,10 +146,10 @@ namespace Ellemex.Framework.SmmBasics
     {
       if (other == null)
         throw new ArgumentNullException("other");
-      MatchingScore num = this.TrytoCompareNetworkPath(other);
-      if (num == MatchingScore.NoMatch)
-        return num;
-      if (!this.PathOnVolume.Equals(other.PathOnVolume, StringComparison.OrdinalIgnoreCase) && num != MatchingScore.TwoValueChecked)
+      MatchingScore networkScore = this.TryToCompareNetworkPath(other);
+      if (networkScore == MatchingScore.NoMatch)
+        return networkScore;
+      if (!this.PathOnVolume.Equals(other.PathOnVolume, StringComparison.OrdinalIgnoreCase) && networkScore != MatchingScore.TwoValueChecked)
         return MatchingScore.NoMatch;
       if (other.IsDirectory != this.IsDirectory)
         return MatchingScore.NoMatch;
@@ -174,10 +174,10 @@ namespace Ellemex.Framework.SmmBasics
 
     public override string ToString()
     {
-      string str = this.FindPathToVolume();
-      if (string.IsNullOrEmpty(str))
-        str = "???";
-      return str + this.PathOnVolume;
+      string pathToVolume = this.FindPathToVolume();
+      if (string.IsNullOrEmpty(pathToVolume))
+        pathToVolume = "???";
+      return pathToVolume + this.PathOnVolume;
     }
 
     public string FindPathToVolume()
@@ -194,10 +194,10 @@ namespace Ellemex.Framework.SmmBasics
 
     public Uri FindUri()
     {
-      Uri uri = (Uri) null;
-      string str = this.FindPathToVolume();
-      if (!string.IsNullOrEmpty(str))
-        uri = new Uri(str + this.PathOnVolume);
+      Uri uri = null;
+      string pathToVolume = this.FindPathToVolume();
+      if (!string.IsNullOrEmpty(pathToVolume))
+        uri = new Uri(pathToVolume + this.PathOnVolume);
       return uri;
     }
 
@@ -224,33 +224,33 @@ namespace Ellemex.Framework.SmmBasics
 
     public Uri FindUriRealFileName()
     {
-      Uri url = (Uri) null;
-      string str = this.FindPathToVolume();
-      if (!string.IsNullOrEmpty(str))
+      Uri url = null;
+      string pathToVolume = this.FindPathToVolume();
+      if (!string.IsNullOrEmpty(pathToVolume))
       {
-        string url1 = str + this.PathOnVolume;
-        url = new Uri(url1);
+        string path = pathToVolume + this.PathOnVolume;
+        url = new Uri(path);
         if (url.IsFile)
         {
-          url1 = MediaPath.GetProperPathCapitalization(url.LocalPath);
-          if (!string.IsNullOrEmpty(url1))
-            url = new Uri(url1);
+          path = MediaPath.GetProperPathCapitalization(url.LocalPath);
+          if (!string.IsNullOrEmpty(path))
+            url = new Uri(path);
         }
         else
         {
-          bool flag = false;
-          string str1 = (string) null;
+          bool found = false;
+          string realUri = null;
           try
           {
-            str1 = UriAccessFactory.OpenUriAs<INMDSDirEntrySourceInfo>(url).GetUri();
-            flag = true;
+            realUri = UriAccessFactory.OpenUriAs<INMDSDirEntrySourceInfo>(url).GetUri();
+            found = true;
           }
           catch (FileNotFoundException)
           {
-            flag = false;
+            found = false;
           }
-          if (flag && !string.IsNullOrEmpty(str1))
-            url = new Uri(str1);
+          if (found && !string.IsNullOrEmpty(realUri))
+            url = new Uri(realUri);
         }
       }
       return url;
@@ -259,40 +259,40 @@ namespace Ellemex.Framework.SmmBasics
     public virtual bool IsExisting()
     {
       Uri uri = this.FindUri();
-      bool flag = false;
-      if (uri != (Uri) null)
+      bool exists = false;
+      if (uri != null)
       {
         if (uri.IsFile)
-          flag = !this.IsDirectory ? File.Exists(uri.LocalPath) : Directory.Exists(uri.LocalPath);
+          exists = !this.IsDirectory ? File.Exists(uri.LocalPath) : Directory.Exists(uri.LocalPath);
         else
-          flag = MediaPath.NonlocalIsExisting(uri);
+          exists = MediaPath.NonlocalIsExisting(uri);
       }
-      return flag;
+      return exists;
     }
 
     protected static bool NonlocalIsExisting(Uri itemUri)
     {
-      bool flag = true;
+      bool exists = true;
       try
       {
-        INMDSDirEntryBasicInfo uriAs = UriAccessFactory.OpenUriAs<INMDSDirEntryBasicInfo>(itemUri);
-        if (uriAs == null)
-          flag = false;
+        INMDSDirEntryBasicInfo basicInfo = UriAccessFactory.OpenUriAs<INMDSDirEntryBasicInfo>(itemUri);
+        if (basicInfo == null)
+          exists = false;
         else
-          uriAs.GetAttributes();
+          basicInfo.GetAttributes();
       }
       catch (FileNotFoundException)
       {
-        flag = false;
+        exists = false;
       }
-      return flag;
+      return exists;
     }
 
     public virtual DateTime TryGetLastWriteTimeUtc()
     {
-      DateTime utcNow = DateTime.MinValue;
+      DateTime lastWriteTime = DateTime.MinValue;
       Uri uri = this.FindUri();
-      if (uri != (Uri) null)
+      if (uri != null)
       {
         if (uri.IsFile)
         {
@@ -300,7 +300,7 @@ namespace Ellemex.Framework.SmmBasics
           {
             try
             {
-              utcNow = this.IsDirectory ? Directory.GetLastWriteTimeUtc(uri.LocalPath) : File.GetLastWriteTimeUtc(uri.LocalPath);
+              lastWriteTime = this.IsDirectory ? Directory.GetLastWriteTimeUtc(uri.LocalPath) : File.GetLastWriteTimeUtc(uri.LocalPath);
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -308,9 +308,9 @@ namespace Ellemex.Framework.SmmBasics
           }
         }
         else
-          utcNow = MediaPath.TryNonlocalGetLastWriteTimeUtc(uri);
+          lastWriteTime = MediaPath.TryNonlocalGetLastWriteTimeUtc(uri);
       }
-      return utcNow;
+      return lastWriteTime;
     }
 
     protected static DateTime TryNonlocalGetLastWriteTimeUtc(Uri itemUri)
@@ -318,15 +318,15 @@ namespace Ellemex.Framework.SmmBasics
       DateTime dateTime = DateTime.MinValue;
       try
       {
-        if (itemUri != (Uri) null)
+        if (itemUri != null)
         {
-          NMDSTimeStamp timeStamp1;
-          NMDSTimeStamp timeStamp2;
-          NMDSTimeStamp timeStamp3;
-          UriAccessFactory.OpenUriAs<INMDSDirEntryBasicInfo>(itemUri).GetFileTimes(out timeStamp1, out timeStamp2, out timeStamp3);
+          NMDSTimeStamp creationTime;
+          NMDSTimeStamp lastWriteTime;
+          NMDSTimeStamp lastAccessTime;
+          UriAccessFactory.OpenUriAs<INMDSDirEntryBasicInfo>(itemUri).GetFileTimes(out creationTime, out lastWriteTime, out lastAccessTime);
           try
           {
-            dateTime = DateTime.FromFileTimeUtc(((long) timeStamp2.lHigh << 32) + (uint) timeStamp2.lLow);
+            dateTime = DateTime.FromFileTimeUtc(((long) lastWriteTime.lHigh << 32) + (uint) lastWriteTime.lLow);
           }
           catch (ArgumentOutOfRangeException)
           {
@@ -356,32 +356,24 @@ namespace Ellemex.Framework.SmmBasics
       }
       catch (UriFormatException ex)
       {
-        throw new MediaPathException("Can't create MediaPath object from path(UriFromWindowsPath):'" + path + "'", (Exception) ex);
+        throw new MediaPathException("Can't create MediaPath object from path(UriFromWindowsPath):'" + path + "'", ex);
       }
     }
 
-    private MatchingScore TrytoCompareNetworkPath(IMediaPath other)
+    private MatchingScore TryToCompareNetworkPath(IMediaPath other)
     {
       MatchingScore matchingScore = MatchingScore.Tolerated;
-      string propertyValue1 = this.volumeDescriptor.GetPropertyValue("NMDS.Vid.DriveType");
-      if (string.IsNullOrEmpty(propertyValue1) || "drv_remote" != propertyValue1)
+      string driveType = this.volumeDescriptor.GetPropertyValue("NMDS.Vid.DriveType");
+      if (string.IsNullOrEmpty(driveType) || remoteDriveType != driveType)
         return matchingScore;
-      string propertyValue2 = other.Volume.GetPropertyValue("NMDS.Vid.DriveType");
-      if (string.IsNullOrEmpty(propertyValue2) || "drv_remote" != propertyValue2)
+      string otherDriveType = other.Volume.GetPropertyValue("NMDS.Vid.DriveType");
+      if (string.IsNullOrEmpty(otherDriveType) || remoteDriveType != otherDriveType)
         return matchingScore;
-      string relativePath1 = this.PathOnVolume;
-      string relativePath2 = other.PathOnVolume;
-      string path1 = relativePath1.Substring(1);
-      char directorySeparatorChar1 = Path.DirectorySeparatorChar;
-      char ch1 = Path.AltDirectorySeparatorChar;
-      string str1 = path1.Replace((char) ch1, (char) directorySeparatorChar1);
-      string path2 = relativePath2.Substring(1);
-      char directorySeparatorChar2 = Path.DirectorySeparatorChar;
-      char ch2 = Path.AltDirectorySeparatorChar;
-      string str2 = path2.Replace((char) ch2, (char) directorySeparatorChar2);
-      string path1_1 = this.volumeDescriptor.GetPropertyValue("NMDS.Vid.RootPath");
-      string path2_1 = other.Volume.GetPropertyValue("NMDS.Vid.RootPath");
-      if (string.Compare(Path.Combine(path1_1, str1), Path.Combine(path2_1, str2), StringComparison.OrdinalIgnoreCase) == 0)
+      string path = this.PathOnVolume.Substring(1).Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+      string otherPath = other.PathOnVolume.Substring(1).Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+      string rootPath = this.volumeDescriptor.GetPropertyValue("NMDS.Vid.RootPath");
+      string otherRootPath = other.Volume.GetPropertyValue("NMDS.Vid.RootPath");
+      if (string.Compare(Path.Combine(rootPath, path), Path.Combine(otherRootPath, otherPath), StringComparison.OrdinalIgnoreCase) == 0)
         matchingScore = MatchingScore.TwoValueChecked;
       else
         matchingScore = MatchingScore.NoMatch;
