@@ -12,7 +12,7 @@ namespace Ellemex.Framework.SmmBasics
   {
     public IMediaPath CreateFromVolumeDescriptorAndPath(IVolumeDescriptor volumeDescriptor, string pathOnVolume, bool isDirectory)
     {
-      return (IMediaPath) new MediaPath(volumeDescriptor, pathOnVolume, isDirectory);
+      return new MediaPath(volumeDescriptor, pathOnVolume, isDirectory);
     }
 
     [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "Ellemex.Framework.SmmBasics.SMMTrace.TraceInformation(System.String)")]
@@ -20,17 +20,17 @@ namespace Ellemex.Framework.SmmBasics
     {
       if (!isDirectory)
         File.Exists(path);
-      return (IMediaPath) new MediaPath(path, isDirectory);
+      return new MediaPath(path, isDirectory);
     }
 
     public IMediaPath CreateFromWindowsPath(IVolumeDescriptor volume, string pathOnVolume, bool isDirectory)
     {
-      return (IMediaPath) MediaPath.CreateFromWindowsPath(volume, pathOnVolume, isDirectory);
+      return MediaPath.CreateFromWindowsPath(volume, pathOnVolume, isDirectory);
     }
 
     public IMediaPath CreateFromUri(Uri uri, bool isDirectory)
     {
-      return (IMediaPath) new MediaPath(uri, isDirectory);
+      return new MediaPath(uri, isDirectory);
     }
   }
 }

@@ -17,7 +17,7 @@ namespace Ellemex.Framework.SmmBasics
 
     internal void SetConverterTypes(IEnumerable<Type> converterTypes)
     {
-      this.ConverterTypes = (IList<Type>) new List<Type>(converterTypes);
+      this.ConverterTypes = new List<Type>(converterTypes);
     }
   }
 
@@ -28,34 +28,34 @@ namespace Ellemex.Framework.SmmBasics
 
     public MetadataIdentifierAttribute(params object[] propertyIdentifiers)
     {
-      this.SetKeys((IEnumerable<object>) propertyIdentifiers);
+      this.SetKeys(propertyIdentifiers);
     }
 
     public MetadataIdentifierAttribute(object[] propertyIdentifiers, Type[] converterTypes)
     {
-      this.SetKeys((IEnumerable<object>) propertyIdentifiers);
-      this.SetConverterTypes((IEnumerable<Type>) converterTypes);
+      this.SetKeys(propertyIdentifiers);
+      this.SetConverterTypes(converterTypes);
     }
 
     public override IEnumerable<IPropertyKey> Keys
     {
       get
       {
-        return (IEnumerable<IPropertyKey>) this.propertyKeys;
+        return this.propertyKeys;
       }
     }
 
     [SuppressMessage("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
-    internal void SetKeys(IEnumerable<object> ppkeys)
+    internal void SetKeys(IEnumerable<object> propertyIdentifiers)
     {
-      foreach (object ppkey in ppkeys)
+      foreach (object propertyIdentifier in propertyIdentifiers)
       {
-        if (ppkey is PredefinedPropertyKey)
-          this.propertyKeys.Add(PropertyKeyFactory.Create((PredefinedPropertyKey) ppkey));
-        else if (ppkey is ExtendedPropertyKey)
-          this.propertyKeys.Add(PropertyKeyFactory.Create((ExtendedPropertyKey) ppkey));
-        else if (ppkey is string)
-          this.propertyKeys.Add(PropertyKeyFactory.CreateFromCustomKey((string) ppkey));
+        if (propertyIdentifier is PredefinedPropertyKey)
+          this.propertyKeys.Add(PropertyKeyFactory.Create((PredefinedPropertyKey) propertyIdentifier));
+        else if (propertyIdentifier is ExtendedPropertyKey)
+          this.propertyKeys.Add(PropertyKeyFactory.Create((ExtendedPropertyKey) propertyIdentifier));
+        else if (propertyIdentifier is string)
+          this.propertyKeys.Add(PropertyKeyFactory.CreateFromCustomKey((string) propertyIdentifier));
       }
     }
   }

@@ -30,7 +30,7 @@ namespace Ellemex.Framework.SmmBasics
 
     public INMCFStringEnumerator GetEnumerator()
     {
-      return (INMCFStringEnumerator) new NMCFConstStringList.NMCFStringEnumerator4StringEnumerator(this.values);
+      return new NMCFConstStringList.NMCFStringEnumerator4StringEnumerator(this.values);
     }
 
     public string GetItem(int lIndex)
@@ -52,7 +52,7 @@ namespace Ellemex.Framework.SmmBasics
       {
         if (this.index >= 0 && this.index < this.values.Count)
           return this.values[this.index];
-        return (string) null;
+        return null;
       }
 
       public bool MoveNext()

@@ -27,14 +27,14 @@ namespace Ellemex.Framework.SmmBasics
       }
       finally
       {
-        if (Marshal.IsComObject((object) enumerator))
-          Marshal.ReleaseComObject((object) enumerator);
+        if (Marshal.IsComObject(enumerator))
+          Marshal.ReleaseComObject(enumerator);
       }
     }
 
     IEnumerator IEnumerable.GetEnumerator()
     {
-      return (IEnumerator) this.GetEnumerator();
+      return this.GetEnumerator();
     }
   }
 }

@@ -30,7 +30,7 @@ namespace Ellemex.Framework.SmmBasics
     public void Dispose()
     {
       this.Dispose(true);
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
 
     protected virtual void Dispose(bool disposing)
@@ -39,7 +39,7 @@ namespace Ellemex.Framework.SmmBasics
         return;
       this.endTicks = this.profiler.Ticks;
       this.profiler.AddSample(this.name, this.startTicks, this.Ticks);
-      this.profiler = (IProfiler) null;
+      this.profiler = null;
     }
   }
 }

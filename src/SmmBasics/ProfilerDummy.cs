@@ -8,7 +8,7 @@ namespace Ellemex.Framework.SmmBasics
     [SuppressMessage("Microsoft.Usage", "CA1801:ReviewUnusedParameters", MessageId = "name", Justification = "Dummy must have the same signature as the real implementation.")]
     public static IDisposable CreateSample(string name)
     {
-      return (IDisposable) null;
+      return null;
     }
   }
 }
