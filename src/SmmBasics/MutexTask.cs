@@ -47,21 +47,21 @@ namespace Ellemex.Framework.SmmBasics
 
     internal override bool InternalProcessChunk()
     {
-      bool flag = !this.IsAborted && !this.IsTimeout;
-      if (flag)
+      bool continueProcessing = !this.IsAborted && !this.IsTimeout;
+      if (continueProcessing)
       {
         if (this.TryLock())
         {
-          flag = this.ProcessChunk();
+          continueProcessing = this.ProcessChunk();
         }
         else
         {
           if (this.waitCounter++ % 20 == 0)
             this.Ipc.Broadcast(SimpleIpcMessage.WaitingForMutex);
-          flag = true;
+          continueProcessing = true;
         }
       }
-      return flag;
+      return continueProcessing;
     }
 
     private void SelfCompleted(object sender, TaskCompletedEventArgs eventArguments)
@@ -99,21 +99,21 @@ namespace Ellemex.Framework.SmmBasics
 
     internal bool TryLock()
     {
-      bool flag = false;
+      bool locked = false;
       try
       {
-        flag = this.globalMutex.WaitOne(50);
+        locked = this.globalMutex.WaitOne(waitingChunkInMilliseconds);
       }
       catch (AbandonedMutexException)
       {
         this.globalMutex.ReleaseMutex();
         this.globalMutex.Dispose();
         this.globalMutex = new Mutex(false, this.globalLockId);
-        flag = this.globalMutex.WaitOne(50);
+        locked = this.globalMutex.WaitOne(waitingChunkInMilliseconds);
       }
-      if (flag)
+      if (locked)
         ++this.numLocks;
-      return flag;
+      return locked;
     }
 
     internal void Unlock()

@@ -46,11 +46,11 @@ namespace Ellemex.Framework.SmmBasics
     {
       try
       {
-        string path = Path.Combine(DefaultSettings.BaseDirectoryForAppData, "SMMLog");
+        string path = Path.Combine(DefaultSettings.BaseDirectoryForAppData, SMMTrace.SMMLogFile);
         if (!Directory.Exists(path))
           Directory.CreateDirectory(path);
-        string str = Path.Combine(path, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss", (IFormatProvider) CultureInfo.CurrentCulture) + ".log");
-        this.writer = (TextWriter) new StreamWriter((Stream) new FileStream(str, FileMode.Append, FileAccess.Write));
+        string logFile = Path.Combine(path, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.CurrentCulture) + ".log");
+        this.writer = new StreamWriter(new FileStream(logFile, FileMode.Append, FileAccess.Write));
       }
       catch (Exception ex)
       {
