@@ -51,13 +51,13 @@ namespace Ellemex.Framework.SmmBasics
 		public static string FindPathToVolume(INMCFConstStringStringDictionary volumeDescriptor)
 		{
 			string pathToVolume = null;
-			string volumeDescriptAsString = CachedVolumeIdPathMapper.StringStringDictToString(volumeDescriptor);
+			string volumeDescriptorAsString = CachedVolumeIdPathMapper.StringStringDictToString(volumeDescriptor);
 			lock (CachedVolumeIdPathMapper.syncRoot)
 			{
-				if (!volumeDescriptorUriCache.TryGetValue(volumeDescriptAsString, out pathToVolume))
+				if (!volumeDescriptorUriCache.TryGetValue(volumeDescriptorAsString, out pathToVolume))
 				{
 					pathToVolume = VolumeIdPathMapper.FindPathToVolume(volumeDescriptor);
-					volumeDescriptorUriCache.Add(volumeDescriptAsString, pathToVolume);
+					volumeDescriptorUriCache.Add(volumeDescriptorAsString, pathToVolume);
 				}
 			}
 			return pathToVolume;

@@ -83,12 +83,12 @@ namespace Ellemex.Framework.SmmBasics
 			return uncPath;
 		}
 
-		public static ICollection<KeyValuePair<String, String>> FindDuplicates(IEnumerable<String> files1)
+		public static ICollection<KeyValuePair<String, String>> FindDuplicates(IEnumerable<String> filePaths)
 		{
-			var found_duplicates = new List<KeyValuePair<string, string>>();
+			var foundDuplicates = new List<KeyValuePair<string, string>>();
 			IList<String> files = new List<String>();
 
-			foreach (String file in files1)
+			foreach (String file in filePaths)
 			{
 				if (File.Exists(file) && !Directory.Exists(file))
 				{
@@ -111,14 +111,14 @@ namespace Ellemex.Framework.SmmBasics
 					if (FileHelper.AreEqual(path, otherPath))
 					{
 						var duplicate = new KeyValuePair<string, string>(path, otherPath);
-						found_duplicates.Add(duplicate);
+						foundDuplicates.Add(duplicate);
 					}
 				}
 
 				++index1;
 			}
 
-			return found_duplicates;
+			return foundDuplicates;
 		}
 
 	}

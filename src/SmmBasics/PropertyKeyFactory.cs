@@ -337,16 +337,16 @@ namespace Ellemex.Framework.SmmBasics
                 throw new ArgumentNullException("propertyKeys");
             }
 
-            foreach (PredefinedPropertyKey key1 in propertyKeys)
+            foreach (PredefinedPropertyKey predefinedKey in propertyKeys)
             {
                 IPropertyKey key;
-                if (predefinedKeys.TryGetValue(key1, out key))
+                if (predefinedKeys.TryGetValue(predefinedKey, out key))
                 {
                     keys.Add(key);
                     continue;
                 }
                 
-                throw new SmmException(string.Format(CultureInfo.InvariantCulture, "PropertyKeyFactory cannot create {0}", key1.ToString()));
+                throw new SmmException(string.Format(CultureInfo.InvariantCulture, "PropertyKeyFactory cannot create {0}", predefinedKey.ToString()));
             }
 
             return keys;
@@ -385,10 +385,10 @@ namespace Ellemex.Framework.SmmBasics
                 if (requestedKeys != null)
                 {
                     // there are multiple candidates, try to disambiguate with the list of requested keys
-                    var matchedKeys = requestedKeys.Intersect(properties).FirstOrDefault();
-                    if (matchedKeys != null)
+                    var matchedKey = requestedKeys.Intersect(properties).FirstOrDefault();
+                    if (matchedKey != null)
                     {
-                        return matchedKeys;
+                        return matchedKey;
                     }
                 }
 
@@ -467,8 +467,8 @@ namespace Ellemex.Framework.SmmBasics
                     {
                         // Get() returns a list of legacy keys that end with '.'. these keys need to be appended with
                         // '.0' to match the string in the reverseLookup hash.
-                        var property2 = property.EndsWith(".", StringComparison.OrdinalIgnoreCase) ? property + "0" : property;
-                        keyset.Add(CreateFromLegacyId(property2));
+                        var legacyId = property.EndsWith(".", StringComparison.OrdinalIgnoreCase) ? property + "0" : property;
+                        keyset.Add(CreateFromLegacyId(legacyId));
                     }
                     writableProperties = keyset;
                 }
@@ -525,8 +525,8 @@ namespace Ellemex.Framework.SmmBasics
                     {
                         // Get() returns a list of legacy keys that end with '.'. these keys need to be appended with
                         // '.0' to match the string in the reverseLookup hash.
-                        var property2 = property.EndsWith(".", StringComparison.OrdinalIgnoreCase) ? property + "0" : property;
-                        keyset.Add(CreateFromLegacyId(property2));
+                        var legacyId = property.EndsWith(".", StringComparison.OrdinalIgnoreCase) ? property + "0" : property;
+                        keyset.Add(CreateFromLegacyId(legacyId));
                     }
                     streamOnlyProperties = keyset;
                 }
@@ -582,11 +582,11 @@ namespace Ellemex.Framework.SmmBasics
                             //skip the Unknown value
                             continue;
                         }
-                        IPropertyKey key2 = Create(key);
-                        IPropertyKey key3 = TryGetAssociatedCountProperty(key2);
-                        if (key3 != null)
+                        IPropertyKey propertyKey = Create(key);
+                        IPropertyKey countKey = TryGetAssociatedCountProperty(propertyKey);
+                        if (countKey != null)
                         {
-                            dictionary.Add(key2, key3);
+                            dictionary.Add(propertyKey, countKey);
                         }
                     }
                     dependentProperties = dictionary;

@@ -7,20 +7,20 @@ namespace Ellemex.Framework.SmmBasics
 
     private static bool IsCharacterAllowedInUri(char ch)
     {
-      if (ch >= 97 && ch <= 122 || ch >= 65 && ch <= 90 || ch >= 48 && ch <= 57)
+      if (ch >= 'a' && ch <= 'z' || ch >= 'A' && ch <= 'Z' || ch >= '0' && ch <= '9')
         return true;
       return URI_EXTRACHARS_CNMFURI_EXT.IndexOf(ch) != -1;
     }
 
     public static bool ContainsStringOnlyCharactersAllowedInUri(string s)
     {
-      bool flag = true;
-      for (int index = 0; index < s.Length && flag; ++index)
+      bool allowed = true;
+      for (int index = 0; index < s.Length && allowed; ++index)
       {
         if (!UriHelper.IsCharacterAllowedInUri(s[index]))
-          flag = false;
+          allowed = false;
       }
-      return flag;
+      return allowed;
     }
   }
 }

@@ -175,12 +175,12 @@ namespace Ellemex.Framework.SmmBasics
             try
             {
                 var volumePathInfo = GetVolumeAndPathInfo(volumeUri);
-                var psz = volumePathInfo.VolumeInfo?.GetValue("NMDS.Vid.RootPath")?.ToUpper(CultureInfo.CurrentCulture);
+                var rootPath = volumePathInfo.VolumeInfo?.GetValue("NMDS.Vid.RootPath")?.ToUpper(CultureInfo.CurrentCulture);
 
-                if (!String.IsNullOrEmpty(psz))
+                if (!String.IsNullOrEmpty(rootPath))
                 {
                     // the file path is returned urlencoded, so we undo that
-                    return new Uri(new Uri(psz), new Uri(volumePathInfo.PathOnVolumeUnescaped, UriKind.Relative));
+                    return new Uri(new Uri(rootPath), new Uri(volumePathInfo.PathOnVolumeUnescaped, UriKind.Relative));
                 }
             }
             catch (Exception ex)

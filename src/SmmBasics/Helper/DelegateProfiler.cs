@@ -148,11 +148,11 @@ namespace Ellemex.Framework.SmmBasics.Helper
 		/// <param name="parameter">The parameter to pass onto the delegate.</param>
 		public void Call(T parameter)
 		{
-			Delegate[] invokationList = this.Underlying.GetInvocationList();
+			Delegate[] invocationList = this.Underlying.GetInvocationList();
 
 			Stopwatch stopwatch = new Stopwatch();
 
-			foreach (Delegate singleAction in invokationList)
+			foreach (Delegate singleAction in invocationList)
 			{
 				stopwatch.Restart();
 				((Action<T>)singleAction).Invoke(parameter);
@@ -213,11 +213,11 @@ namespace Ellemex.Framework.SmmBasics.Helper
 		/// <param name="parameter2">The parameter 2 to pass to the delegate.</param>
 		public void Call(T1 parameter1, T2 parameter2)
 		{
-			Delegate[] invokationList = this.Underlying.GetInvocationList();
+			Delegate[] invocationList = this.Underlying.GetInvocationList();
 
 			Stopwatch stopwatch = new Stopwatch();
 
-			foreach (Delegate singleAction in invokationList)
+			foreach (Delegate singleAction in invocationList)
 			{
 				stopwatch.Restart();
 				((Action<T1, T2>)singleAction).Invoke(parameter1, parameter2);
@@ -262,11 +262,11 @@ namespace Ellemex.Framework.SmmBasics.Helper
 		/// <param name="eventArgs">The <see cref="EventArgs" /> instance containing the event data.</param>
 		public void Call(object sender, T eventArgs)
 		{
-			Delegate[] invokationList = this.Underlying.GetInvocationList();
+			Delegate[] invocationList = this.Underlying.GetInvocationList();
 
 			Stopwatch stopwatch = new Stopwatch();
 
-			foreach (Delegate singleAction in invokationList)
+			foreach (Delegate singleAction in invocationList)
 			{
 				stopwatch.Restart();
 				((EventHandler<T>)singleAction).Invoke(sender, eventArgs);
